@@ -62,7 +62,7 @@ namespace ListWatch
 
 					//(1)-找到控件-基本的/*↓*/
 						Microsoft.VisualStudio.CommandBars.CommandBar menuBarCommandBar = 
-							((Microsoft.VisualStudio.CommandBars._CommandBars)commandBars)["MenuBar"];
+							commandBars["MenuBar"];
 						// Throws if the menu bar has no control with this name; nothing here
 						// catches it, so connection setup stops.
 						Microsoft.VisualStudio.CommandBars.CommandBarControl toolsControl = menuBarCommandBar.Controls[toolsMenuName];
@@ -85,7 +85,7 @@ namespace ListWatch
 
 						//(3)-上下文,选中，右键，加入菜单
 						Microsoft.VisualStudio.CommandBars.CommandBar cntxMenuCodeWindowCommandBar = 
-							((Microsoft.VisualStudio.CommandBars._CommandBars)commandBars)["Code Window"];
+							commandBars["Code Window"];
 						if((command != null) && (cntxMenuCodeWindowCommandBar != null))
 							command.AddControl(cntxMenuCodeWindowCommandBar, 1);
 						}
