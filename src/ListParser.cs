@@ -38,12 +38,12 @@ namespace ListWatch
 			try
 			{
 				//(1)
-				string strXmlData ; 
+				string strSelection ; 
 				// Throws if no document is active; the catch below reports that as a message box.
-				strXmlData = ((EnvDTE.TextSelection)_applicationObject.ActiveDocument.Selection).Text ;
+				strSelection = ((EnvDTE.TextSelection)_applicationObject.ActiveDocument.Selection).Text ;
 
 				//**判断选择
-				if (strXmlData.Length <=0)
+				if (strSelection.Length <=0)
 				{
 					MessageBox.Show("请选择表达式之后再查看！") ;
 					return ;
@@ -57,7 +57,7 @@ namespace ListWatch
 				string strLanguage =GetLanguage();
 				// Returns null for any file that is not .cs or .vb, so the debugger is then asked
 				// to evaluate null.
-				strExpr=GetExpressionEvaluation(strLanguage,strXmlData);
+				strExpr=GetExpressionEvaluation(strLanguage,strSelection);
 
 				// Evaluates in the paused debuggee with side effects allowed, giving up after 1500
 				// ms.
@@ -70,7 +70,7 @@ namespace ListWatch
 					ListView view = new ListView();
 					// The debugger returns the XML as a quoted literal, so it is unescaped before
 					// display; the raw selection serves as the title.
-					view.LoadXmlData(strXmlData,ParseXML(exprXml.Value)); 
+					view.LoadXmlData(strSelection,ParseXML(exprXml.Value)); 
 					view.Show();
 				}
 				else
