@@ -117,15 +117,14 @@ namespace ListWatch
 		//(3)--转为正确-数据-正确的格式
 		private string ParseXML(string strXML)
 		{
-			string Value_r = strXML;
 			// Strips the surrounding quote characters of the literal; quotes inside the XML are
 			// restored only by the replace below.
-			Value_r = Value_r.Trim(new Char[]{'\"'});
+			strXML = strXML.Trim(new Char[]{'\"'});
 
 			//**换行&格式 -改回去
-			Value_r = Value_r.Replace("\\r\\n", "\r\n");
-			Value_r = Value_r.Replace("\\\"", "\"");
-			return Value_r;
+			strXML = strXML.Replace("\\r\\n", "\r\n");
+			strXML = strXML.Replace("\\\"", "\"");
+			return strXML;
 		}
 
 	}
